@@ -378,15 +378,15 @@ namespace ASiConnect
         }  //  GetSlaveData
 
         /// <summary>
-        /// As the code stands, the return value is 3 only for types 11 and 12 when the analog info
-        /// word is zero. Every other path ends by returning 1.
+        /// Returns 0 for a valid write, 1 for an unknown data type and 3 for types 11 and 12 when
+        /// the analog info word is zero.
         /// </summary>
         public int SetSlaveData(byte ucDatenArt, byte ucSlaveNr, ulong ulSlaveDatum)
         {
             uint uiIndex;
             uint uiAnalogInfo;
             uint uiTemp1;
-            int result;
+            int result = HOSTconst.SLAVE_DATEN_OK;
             switch (ucDatenArt)
             {
                 // This is a read-modify-write of the shared byte, so the other slave's nibble is
@@ -510,7 +510,6 @@ namespace ASiConnect
                     result = 1;
                     break;
             }
-            result = 1;
             return result;
         }  //  SetSlaveData
 
@@ -574,6 +573,7 @@ namespace ASiConnect
         {
             int result;
             //  UpdateFirmWare
+            FirmwareUpdateMenue.SetFirmwareSprache(Sparache);
             FirmwareUpdateMenue.SetFirmwareDateiName(sDateiname);
             FirmwareUpdateMenue.SetFirmwareMenueMode(1);
             FirmwareUpdateMenue.ShowDialog();
@@ -588,6 +588,7 @@ namespace ASiConnect
         {
             int result;
             //  UpdateFirmWareMenuemodus
+            FirmwareUpdateMenue.SetFirmwareSprache(Sparache);
             FirmwareUpdateMenue.SetFirmwareDateiName("");
             FirmwareUpdateMenue.SetFirmwareMenueMode(0);
             FirmwareUpdateMenue.ShowDialog();
@@ -785,6 +786,8 @@ namespace ASiConnect
         {
             Globals.WinUsb_Free(Globals.dwUSBHandle);
             Globals.CloseHandle(Globals.hDeviceHandle);
+            Globals.dwUSBHandle = System.IntPtr.Zero;
+            Globals.hDeviceHandle = System.IntPtr.Zero;
         }  //  UsbDisconnect
 
         /// <summary>

@@ -38,7 +38,7 @@ public class ASiFirmwareUpdate
 
                 // sComm begins with "COM", so index 3 is the first port digit. For example,
                 // "-S=COM12 -D=X" gives "COM12 -D=X ", where [3]='1', [4]='2' and [5]=' ', and the
-                // port is "COM12". A '0' in any digit position is rejected, so COM10 yields false.
+                // port is "COM12". The first digit is '1' to '9', a second digit '0' to '9'.
                 if (sComm[3] >= '1' && sComm[3] <= '9')
                 {
                     // Einstellige PortNr.
@@ -48,7 +48,7 @@ public class ASiFirmwareUpdate
                         this.HOST.SetComPort(sComm);
                         return true;
                     }
-                    else if (sComm[4] >= '1' && sComm[4] <= '9')
+                    else if (sComm[4] >= '0' && sComm[4] <= '9')
                     {
                         // Zweistellige PortNr.
                         if (sComm[5] == ' ')
@@ -130,6 +130,11 @@ public class ASiFirmwareUpdate
     private void Timer100msTick(System.Object source, System.Timers.ElapsedEventArgs e)
     {
         this.HOST.DataExchange(0u);
+    }
+    [System.STAThread]
+    public static System.Int32 Main()
+    {
+        return new ASiFirmwareUpdate().StartUpdate(System.Environment.CommandLine);
     }
     public ASiFirmwareUpdate()
     {
