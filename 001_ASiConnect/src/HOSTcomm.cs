@@ -146,7 +146,7 @@ namespace ASiConnect
         /// <summary>
         /// Puts a KENNER_SCHREIBEN telegram with the host's block of this Kenner into the send FIFO.
         /// </summary>
-        public bool SendTele(byte ucKenner)
+        internal bool SendTele(byte ucKenner)
         {
             uint uiLaenge = (uint)Globals.GetLaenge(ucKenner);
             if (uiLaenge + 2 > GetSendFiFoFree())

@@ -131,6 +131,8 @@ public class ASiFirmwareUpdate
     {
         this.HOST.DataExchange(0u);
     }
+    // Programmstart: das Ergebnis von StartUpdate ist der Exitcode.
+
     [System.STAThread]
     public static System.Int32 Main()
     {
