@@ -137,7 +137,8 @@ int WinUsb_ReadPipe(usb_handle *h, unsigned char pipe, unsigned char *buffer, un
     struct pollfd p = { h->fd, POLLIN, 0 };
     ssize_t n;
     *transferred = 0;
-    if (poll(&p, 1, h->timeout_ms ? (int)h->timeout_ms : -1) == 0) {
+    /* a signal (Mono's garbage collector sends some) ends poll early: counted as the timeout */
+    if (poll(&p, 1, h->timeout_ms ? (int)h->timeout_ms : -1) <= 0) {
         errno = ERROR_SEM_TIMEOUT;
         return 0;
     }

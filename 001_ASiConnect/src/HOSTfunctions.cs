@@ -28,6 +28,7 @@ namespace ASiConnect
         private System.Timers.Timer Timer100ms;
         private bool TimerSerialTick;
         private uint DataModeAktuell;
+        private object DataExchangeSperre = new object();
 
         private FirmwareUpdate FirmwareUpdateMenue;
         private string FirmwareDateiName;
@@ -125,52 +126,63 @@ namespace ASiConnect
         /// </summary>
         public void DataExchange(uint DataMode)
         {
-            DataModeAktuell = DataMode;
-            // The firmware dialog has no timer of its own here. It advances only while
-            // DataExchange keeps being called.
-            if (FirmwareUpdateMenue.Visible == true)
-                FirmwareUpdateMenue.UpdateTimerTick();
-            if (sComPortName == "USB")
+            // A timer calls again while the last call still runs; that call is skipped, so
+            // that no two threads work on the FIFOs at once.
+            if (!System.Threading.Monitor.TryEnter(DataExchangeSperre))
+                return;
+            try
             {
-                if (iComPortStatus < 2)
-                {
-                    if (TimerSerialTick == true)
-                    {
-                        UsbInit();
-                        TimerSerialTick = false;
-                    }
-                }
-                else
-                {
-                    UsbDataExchange();
-                    if (DataModeAktuell == 0)
-                        ReadTele();
-                }
-            }
-            else
-            {   // serielle Schnittstelle aktiv
-                // Any port name other than "USB" must be at least three characters long, because
-                // Substring(0, 3) throws on shorter strings. Names not starting with "COM" force
-                // the status back to 0.
-                if (sComPortName.Substring(0, 3) == "COM")
+                DataModeAktuell = DataMode;
+                // The firmware dialog has no timer of its own here. It advances only while
+                // DataExchange keeps being called.
+                if (FirmwareUpdateMenue.Visible == true)
+                    FirmwareUpdateMenue.UpdateTimerTick();
+                if (sComPortName == "USB")
                 {
                     if (iComPortStatus < 2)
                     {
                         if (TimerSerialTick == true)
                         {
-                            SerialComInit();
+                            UsbInit();
                             TimerSerialTick = false;
                         }
                     }
                     else
                     {
-                        SerialDataExchange();
+                        UsbDataExchange();
                         if (DataModeAktuell == 0)
                             ReadTele();
                     }
                 }
                 else
-                    iComPortStatus = 0;
+                {   // serielle Schnittstelle aktiv
+                    // Any port name other than "USB" must be at least three characters long, because
+                    // Substring(0, 3) throws on shorter strings. Names not starting with "COM" force
+                    // the status back to 0.
+                    if (sComPortName.Substring(0, 3) == "COM")
+                    {
+                        if (iComPortStatus < 2)
+                        {
+                            if (TimerSerialTick == true)
+                            {
+                                SerialComInit();
+                                TimerSerialTick = false;
+                            }
+                        }
+                        else
+                        {
+                            SerialDataExchange();
+                            if (DataModeAktuell == 0)
+                                ReadTele();
+                        }
+                    }
+                    else
+                        iComPortStatus = 0;
+                }
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(DataExchangeSperre);
             }
         }  //  DataExchange
 
