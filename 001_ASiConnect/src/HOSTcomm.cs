@@ -148,13 +148,11 @@ namespace ASiConnect
         /// </summary>
         internal bool SendTele(byte ucKenner)
         {
-            uint uiLaenge = (uint)Globals.GetLaenge(ucKenner);
-            if (uiLaenge + 2 > GetSendFiFoFree())
-                return false;
-            PutSendFiFo(ucKenner);
-            PutSendFiFo(HOSTconst.KENNER_SCHREIBEN);
-            PutSendFiFo(Globals.ucDaten[ucKenner], uiLaenge);
-            return true;
+            byte[] ucTele = new byte[2 + Globals.GetLaenge(ucKenner)];
+            ucTele[0] = ucKenner;
+            ucTele[1] = HOSTconst.KENNER_SCHREIBEN;
+            Globals.ucDaten[ucKenner].CopyTo(ucTele, 2);
+            return SendRawData(ucTele, (uint)ucTele.Length);
         }  //  SendTele
 
         /// <summary>

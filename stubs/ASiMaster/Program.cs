@@ -103,11 +103,11 @@ class ASiMaster
 
     static void Uebernehmen(byte ucKenner, byte[] ucBlock)
     {
-        string sName = ucKenner == HOSTconst.KENNER_ODI ? "ODI" : ucKenner == HOSTconst.KENNER_AODI ? "AODI" : "POI";
         if (ucKenner == HOSTconst.KENNER_COMM)
             Kommando(ucBlock);
         if (ucKenner != HOSTconst.KENNER_ODI && ucKenner != HOSTconst.KENNER_AODI && ucKenner != HOSTconst.KENNER_POI)
             return;
+        string sName = ucKenner == HOSTconst.KENNER_ODI ? "ODI" : ucKenner == HOSTconst.KENNER_AODI ? "AODI" : "POI";
         lock (ucBild)
         {
             for (int i = 0; i < ucBlock.Length; i++)
