@@ -44,10 +44,12 @@ public class SlaveDataTests
         Assert.Equal(0x34ul, Globals.GetData(11, 4 * 6, 8));
         Assert.Equal(0, HOST.SetSlaveData(12, 6, 0x1122334455));
         Assert.Equal(0x22334455ul, Globals.GetData(12, 4 * 6, 8));
+        Assert.Equal(0x33ul, HOST.GetSlaveData(12, 6, 3));   // channels 1 to 4: one byte each
         Globals.SetData(13, 2 * 6, 2, 0x0200);  // 1 word in
         HOST.SetSlaveData(11, 6, 0x123456);
         Assert.Equal(0x3456ul, Globals.GetData(11, 4 * 6, 8));
         Assert.Equal(0x56ul, HOST.GetSlaveData(11, 6, 1));
+        Assert.Equal(0x34ul, HOST.GetSlaveData(11, 6, 2));
         Assert.Equal(0u, HOST.GetSlaveDataStatus());
     }
 

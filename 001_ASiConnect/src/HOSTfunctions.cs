@@ -293,8 +293,8 @@ namespace ASiConnect
                 case 11:
                     // Analogwert des Slaves
                     uiAnalogInfo1 = ((uint)Globals.GetData(13, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
-                    // Channel 0 is addressed with a Slave2Analog factor of 8 and channels 1 to 4
-                    // with a factor of 4. Channel numbers above 4 return 0 with status 2.
+                    // Channel 0 is addressed with a Slave2Analog factor of 8, channels 1 to 4 are
+                    // the four bytes from a factor of 4. Channel numbers above 4 return 0 with status 2.
                     switch (ucKanalNr)
                     {
                         // Eingangsslaves
@@ -305,13 +305,13 @@ namespace ASiConnect
                             result = GetData(11, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
                             break;
                         case 2:
-                            result = GetData(11, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
+                            result = GetData(11, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 1));
                             break;
                         case 3:
-                            result = GetData(11, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
+                            result = GetData(11, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 2));
                             break;
                         case 4:
-                            result = GetData(11, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
+                            result = GetData(11, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 3));
                             break;
                         default:
                             result = 0;
@@ -339,13 +339,13 @@ namespace ASiConnect
                             result = GetData(12, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
                             break;
                         case 2:
-                            result = GetData(12, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
+                            result = GetData(12, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 1));
                             break;
                         case 3:
-                            result = GetData(12, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
+                            result = GetData(12, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 2));
                             break;
                         case 4:
-                            result = GetData(12, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
+                            result = GetData(12, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 3));
                             break;
                         default:
                             result = 0;
@@ -527,13 +527,14 @@ namespace ASiConnect
 
         /// <summary>
         /// All or nothing. If the send FIFO lacks room for the whole block, nothing is queued and
-        /// the result is false, so a telegram is never split.
+        /// the result is false, so a telegram is never split. One byte stays free, as a full ring
+        /// would read as empty.
         /// </summary>
         public bool SendRawData(byte[] ucSendDaten, uint uiDatenLaenge)
         {
             uint index;
 	        bool bErg;
-	        if (uiDatenLaenge > GetSendFiFoFree())
+	        if (uiDatenLaenge >= GetSendFiFoFree())
                 bErg = false;
 	        else
 	        {

@@ -168,8 +168,8 @@ public class ASiFirmwareUpdate
         }
 
         // The interval is 50 ms despite the name. The timer runs on thread-pool threads during the
-        // blocking UpdateFirmware call, so DataExchange can run concurrently with it. Nothing here
-        // stops the timer.
+        // blocking UpdateFirmware call, so DataExchange can run concurrently with it. The timer is
+        // disposed once the dialog has closed.
         this.Timer100ms = new System.Timers.Timer(50);
         // The timer is enabled before the handler is attached, so any tick before that point calls
         // nothing.
@@ -178,13 +178,16 @@ public class ASiFirmwareUpdate
         this.Timer100ms.Elapsed += new System.Timers.ElapsedEventHandler(this.Timer100msTick);
 
         // An empty name selects the overload without a file.
+        Int32 iErgebnis;
         if (this.sDateiName != "")
         {
-            return (this.HOST.UpdateFirmware(this.iSprache, this.sDateiName));
+            iErgebnis = (this.HOST.UpdateFirmware(this.iSprache, this.sDateiName));
         }
         else
         {
-            return (this.HOST.UpdateFirmware(this.iSprache));
+            iErgebnis = (this.HOST.UpdateFirmware(this.iSprache));
         }
+        this.Timer100ms.Dispose();
+        return iErgebnis;
     }
 }
