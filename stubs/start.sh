@@ -6,7 +6,7 @@
 # Use: start.sh [PROGRAM.exe] OPTIONS   (the line from -S=COMn / -S=USB or a bare COMn / USB;
 # default program ASiFirmwareUpdate.exe; the master writes a firmware update to $ASI_MASTER_DATEI)
 hier=$(cd "$(dirname "$0")/.." && pwd)
-prog=$hier/002_part/bin/Debug/net48/ASiFirmwareUpdate.exe
+prog=$hier/ASiFirmwareUpdate/bin/Debug/net48/ASiFirmwareUpdate.exe
 case "$1" in *.exe) prog=$1; shift;; esac
 for a in "$@"; do
     case "${a^^}" in -S=COM*|-S=USB) line=${a:3};; COM*|USB) line=$a;; esac
