@@ -43,8 +43,8 @@ namespace ASiConnect
             // This placeholder is overwritten a few lines below, so the effective default port is
             // "USB".
             sComPortName = "KEINE";
-            iComPortStatus = 0;
-            Globals.ConnectStatus = 0;
+            iComPortStatus = HOSTconst.COM_PORT_KEINE;
+            Globals.ConnectStatus = HOSTconst.COM_PORT_KEINE;
             ucComPortSendPuf = new byte[TELE_SEND_FIFO_MAX + 1];
             uiComPortSendInZeig = 0;
             uiComPortSendOutZeig = 0;
@@ -70,7 +70,7 @@ namespace ASiConnect
         /// </summary>
         public void SetComPort(string sSchnittstelle)
         {
-            if (iComPortStatus == 2)
+            if (iComPortStatus == HOSTconst.COM_PORT_CONNECT)
                 Disconnect();
             sComPortName = sSchnittstelle;
         }  //  SetComPort
@@ -109,7 +109,7 @@ namespace ASiConnect
         public void Disconnect()
         {   
             // Verbindung wurde unterbrochen
-            iComPortStatus = 0;
+            iComPortStatus = HOSTconst.COM_PORT_KEINE;
         }  //  Disconnect
 
         public int GetDataStatus()
@@ -139,7 +139,7 @@ namespace ASiConnect
                     FirmwareUpdateMenue.UpdateTimerTick();
                 if (sComPortName == "USB")
                 {
-                    if (iComPortStatus < 2)
+                    if (iComPortStatus < HOSTconst.COM_PORT_CONNECT)
                     {
                         if (TimerSerialTick == true)
                         {
@@ -150,7 +150,7 @@ namespace ASiConnect
                     else
                     {
                         UsbDataExchange();
-                        if (DataModeAktuell == 0)
+                        if (DataModeAktuell == HOSTconst.DATA_MODE_NORMAL)
                             ReadTele();
                     }
                 }
@@ -161,7 +161,7 @@ namespace ASiConnect
                     // the status back to 0.
                     if (sComPortName.Substring(0, 3) == "COM")
                     {
-                        if (iComPortStatus < 2)
+                        if (iComPortStatus < HOSTconst.COM_PORT_CONNECT)
                         {
                             if (TimerSerialTick == true)
                             {
@@ -172,12 +172,12 @@ namespace ASiConnect
                         else
                         {
                             SerialDataExchange();
-                            if (DataModeAktuell == 0)
+                            if (DataModeAktuell == HOSTconst.DATA_MODE_NORMAL)
                                 ReadTele();
                         }
                     }
                     else
-                        iComPortStatus = 0;
+                        iComPortStatus = HOSTconst.COM_PORT_KEINE;
                 }
             }
             finally
@@ -259,7 +259,7 @@ namespace ASiConnect
         {   // Slave-I/O-Modus = DatenArt
             ulong result;
             uint uiIndex = 0;
-            uint uiStatus = 0;
+            uint uiStatus = HOSTconst.SLAVE_DATEN_OK;
             uint uiAnalogInfo1;
             switch (ucDatenArt)
             {
@@ -269,16 +269,16 @@ namespace ASiConnect
                 case 3:
                     // Master-Eingangsdatenbits
                     if ((ucSlaveAdresse & 0x20) != 0)
-                        result = (ulong)(GetData(3, (byte)(ucSlaveAdresse & 0x1F)) >> 4);
+                        result = (ulong)(GetData(HOSTconst.KENNER_IDI, (byte)(ucSlaveAdresse & 0x1F)) >> 4);
                     else
-                        result = (ulong)(GetData(3, (byte)(ucSlaveAdresse & 0x1F)) & 0x0F);
+                        result = (ulong)(GetData(HOSTconst.KENNER_IDI, (byte)(ucSlaveAdresse & 0x1F)) & 0x0F);
                     break;
                 case 4:
                     // Master-Ausgangsdatenbits
                     if ((ucSlaveAdresse & 0x20) != 0)
-                        result = (ulong)(GetData(4, (byte)(ucSlaveAdresse & 0x1F)) >> 4);
+                        result = (ulong)(GetData(HOSTconst.KENNER_ODI, (byte)(ucSlaveAdresse & 0x1F)) >> 4);
                     else
-                        result = (ulong)(GetData(4, (byte)(ucSlaveAdresse & 0x1F)) & 0x0F);
+                        result = (ulong)(GetData(HOSTconst.KENNER_ODI, (byte)(ucSlaveAdresse & 0x1F)) & 0x0F);
                     break;
                 // Slave data bits are stored one byte per slave, at the index computed exactly as
                 // in GetSlaveIndex.
@@ -288,75 +288,75 @@ namespace ASiConnect
                         uiIndex = (((uint)ucSlaveAdresse & 0x1F) * 2) + 1;
                     else
                         uiIndex = (((uint)ucSlaveAdresse & 0x1F) * 2) + 0;
-                    result = GetData(9, (byte)uiIndex);
+                    result = GetData(HOSTconst.KENNER_SST, (byte)uiIndex);
                     break;
                 case 11:
                     // Analogwert des Slaves
-                    uiAnalogInfo1 = ((uint)Globals.GetData(13, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
+                    uiAnalogInfo1 = ((uint)Globals.GetData(HOSTconst.KENNER_CAXD, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
                     // Channel 0 is addressed with a Slave2Analog factor of 8, channels 1 to 4 are
                     // the four bytes from a factor of 4. Channel numbers above 4 return 0 with status 2.
                     switch (ucKanalNr)
                     {
                         // Eingangsslaves
                         case 0:
-                            result = GetData(11, (byte)Globals.Slave2Analog(ucSlaveAdresse, 8));
+                            result = GetData(HOSTconst.KENNER_AIDI, (byte)Globals.Slave2Analog(ucSlaveAdresse, 8));
                             break;
                         case 1:
-                            result = GetData(11, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
+                            result = GetData(HOSTconst.KENNER_AIDI, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
                             break;
                         case 2:
-                            result = GetData(11, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 1));
+                            result = GetData(HOSTconst.KENNER_AIDI, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 1));
                             break;
                         case 3:
-                            result = GetData(11, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 2));
+                            result = GetData(HOSTconst.KENNER_AIDI, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 2));
                             break;
                         case 4:
-                            result = GetData(11, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 3));
+                            result = GetData(HOSTconst.KENNER_AIDI, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 3));
                             break;
                         default:
                             result = 0;
-                            uiStatus = 2;
+                            uiStatus = HOSTconst.SLAVE_DATEN_FEHL_KANAL;
                             break;
                     }
                     // The value counts as invalid when bits 0x700 of the analog info word are all
                     // zero. In SetSlaveData these bits give the input value size.
-                    if (uiStatus == 0)
+                    if (uiStatus == HOSTconst.SLAVE_DATEN_OK)
                     {   // überprüfe ob Analogwert gültig ist
-                        uiAnalogInfo1 = ((uint)Globals.GetData(13, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
+                        uiAnalogInfo1 = ((uint)Globals.GetData(HOSTconst.KENNER_CAXD, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
                         if ((uiAnalogInfo1 & 0x700) == 0)
-                            uiStatus = 3;   // Analogwert ungültig
+                            uiStatus = HOSTconst.SLAVE_DATEN_FEHL_CTTX;   // Analogwert ungültig
                     }
                     break;
                 case 12:
                     // Analogausgang des Slaves
-                    uiAnalogInfo1 = ((uint)Globals.GetData(13, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
+                    uiAnalogInfo1 = ((uint)Globals.GetData(HOSTconst.KENNER_CAXD, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
                     switch (ucKanalNr)
                     {
                         case 0:
-                            result = GetData(12, (byte)Globals.Slave2Analog(ucSlaveAdresse, 8));
+                            result = GetData(HOSTconst.KENNER_AODI, (byte)Globals.Slave2Analog(ucSlaveAdresse, 8));
                             break;
                         case 1:
-                            result = GetData(12, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
+                            result = GetData(HOSTconst.KENNER_AODI, (byte)Globals.Slave2Analog(ucSlaveAdresse, 4));
                             break;
                         case 2:
-                            result = GetData(12, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 1));
+                            result = GetData(HOSTconst.KENNER_AODI, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 1));
                             break;
                         case 3:
-                            result = GetData(12, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 2));
+                            result = GetData(HOSTconst.KENNER_AODI, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 2));
                             break;
                         case 4:
-                            result = GetData(12, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 3));
+                            result = GetData(HOSTconst.KENNER_AODI, (byte)(Globals.Slave2Analog(ucSlaveAdresse, 4) + 3));
                             break;
                         default:
                             result = 0;
-                            uiStatus = 2;
+                            uiStatus = HOSTconst.SLAVE_DATEN_FEHL_KANAL;
                             break;
                     }
-                    uiAnalogInfo1 = ((uint)Globals.GetData(13, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
+                    uiAnalogInfo1 = ((uint)Globals.GetData(HOSTconst.KENNER_CAXD, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
                     break;
                 case 13:
                     // AnalogInfo des Slaves
-                    result = Globals.GetData(13, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2);
+                    result = Globals.GetData(HOSTconst.KENNER_CAXD, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2);
                     break;
                 // Each slave status is two bytes, four bytes per A/B pair, with the low byte
                 // first. For example, address 0x23 gives index 3*4+2 = 14 and result byte14 +
@@ -367,15 +367,15 @@ namespace ASiConnect
                         uiIndex = (((uint)ucSlaveAdresse & 0x1F) * 4) + 2;
                     else
                         uiIndex = (((uint)ucSlaveAdresse & 0x1F) * 4) + 0;
-                    result = (ulong)(GetData(19, (byte)uiIndex) + (GetData(19, (byte)(uiIndex + 1)) << 8));
+                    result = (ulong)(GetData(HOSTconst.KENNER_CDI, (byte)uiIndex) + (GetData(HOSTconst.KENNER_CDI, (byte)(uiIndex + 1)) << 8));
                     break;
                 case 21:
-                    result = Globals.GetData(21, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2);
+                    result = Globals.GetData(HOSTconst.KENNER_PCDH, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2);
                     break;
                 default:
                     // ungültiger Datentyp
                     result = 0;
-                    uiStatus = 1;
+                    uiStatus = HOSTconst.SLAVE_DATEN_FEHL_KENNUNG;
                     break;
             }
             Globals.SlaveDataStatus = uiStatus;
@@ -409,18 +409,18 @@ namespace ASiConnect
                     uiIndex = (uint)(ucSlaveNr & 0x1F);
                     if ((ucSlaveNr & 0x20) != 0)
                     {
-                        uiTemp1 = (GetData(4, (byte)uiIndex) & 0xFu);
+                        uiTemp1 = (GetData(HOSTconst.KENNER_ODI, (byte)uiIndex) & 0xFu);
                         uiTemp1 = (uint)(uiTemp1 | ((ulSlaveDatum & 0xF) << 4));
                     }
                     else
                     {
-                        uiTemp1 = (GetData(4, (byte)uiIndex) & 0xF0u);
+                        uiTemp1 = (GetData(HOSTconst.KENNER_ODI, (byte)uiIndex) & 0xF0u);
                         uiTemp1 = (uint)(uiTemp1 | (ulSlaveDatum & 0xF));
                     }
-                    SetData(4, (byte)uiIndex, (byte)(uiTemp1 & 0xFF));
+                    SetData(HOSTconst.KENNER_ODI, (byte)uiIndex, (byte)(uiTemp1 & 0xFF));
                     break;
                 case 11:
-                    uiAnalogInfo = ((uint)Globals.GetData(13, (byte)Globals.Slave2Analog(ucSlaveNr, 2), 2) & 0xFFFF);
+                    uiAnalogInfo = ((uint)Globals.GetData(HOSTconst.KENNER_CAXD, (byte)Globals.Slave2Analog(ucSlaveNr, 2), 2) & 0xFFFF);
                     // An analog info word of zero means the slave has no analog description, and
                     // the method returns 3 without writing anything.
                     if (uiAnalogInfo != 0)
@@ -432,23 +432,23 @@ namespace ASiConnect
                         {
                             // 1-Bytewert
                             case 0x100:
-                                SetData(11, (byte)Globals.Slave2Analog(ucSlaveNr, 4), (byte)(ulSlaveDatum & 0xFF));
+                                SetData(HOSTconst.KENNER_AIDI, (byte)Globals.Slave2Analog(ucSlaveNr, 4), (byte)(ulSlaveDatum & 0xFF));
                                 break;
                             // 1-Wortwert
                             case 0x200:
-                                Globals.SetData(11, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 2, ulSlaveDatum);
+                                Globals.SetData(HOSTconst.KENNER_AIDI, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 2, ulSlaveDatum);
                                 break;
                             // 2-Wortwert
                             case 0x300:
-                                Globals.SetData(11, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 4, ulSlaveDatum);
+                                Globals.SetData(HOSTconst.KENNER_AIDI, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 4, ulSlaveDatum);
                                 break;
                             // 3-Wortwert
                             case 0x400:
-                                Globals.SetData(11, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 6, ulSlaveDatum);
+                                Globals.SetData(HOSTconst.KENNER_AIDI, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 6, ulSlaveDatum);
                                 break;
                             // 4-Wortwert
                             case 0x500:
-                                Globals.SetData(11, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 8, ulSlaveDatum);
+                                Globals.SetData(HOSTconst.KENNER_AIDI, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 8, ulSlaveDatum);
                                 break;
                             default:
                                 // keine bekannten Daten (DummyModul)
@@ -457,12 +457,12 @@ namespace ASiConnect
                     }
                     else
                     {
-                        result = 3;
+                        result = HOSTconst.SLAVE_DATEN_FEHL_CTTX;
                         return result;
                     }
                     break;
                 case 12:
-                    uiAnalogInfo = ((uint)Globals.GetData(13, (byte)Globals.Slave2Analog(ucSlaveNr, 2), 2) & 0xFFFF);
+                    uiAnalogInfo = ((uint)Globals.GetData(HOSTconst.KENNER_CAXD, (byte)Globals.Slave2Analog(ucSlaveNr, 2), 2) & 0xFFFF);
                     if (uiAnalogInfo != 0)
                     {
                         // For analog outputs, the size code sits in bits 0x7000, with the same
@@ -472,23 +472,23 @@ namespace ASiConnect
                         {
                             // 1-Bytewert
                             case 0x1000:
-                                SetData(12, (byte)Globals.Slave2Analog(ucSlaveNr, 4), (byte)(ulSlaveDatum & 0xFF));
+                                SetData(HOSTconst.KENNER_AODI, (byte)Globals.Slave2Analog(ucSlaveNr, 4), (byte)(ulSlaveDatum & 0xFF));
                                 break;
                             // 1-Wortwert
                             case 0x2000:
-                                Globals.SetData(12, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 2, ulSlaveDatum);
+                                Globals.SetData(HOSTconst.KENNER_AODI, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 2, ulSlaveDatum);
                                 break;
                             // 2-Wortwert
                             case 0x3000:
-                                Globals.SetData(12, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 4, ulSlaveDatum);
+                                Globals.SetData(HOSTconst.KENNER_AODI, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 4, ulSlaveDatum);
                                 break;
                             // 3-Wortwert
                             case 0x4000:
-                                Globals.SetData(12, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 6, ulSlaveDatum);
+                                Globals.SetData(HOSTconst.KENNER_AODI, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 6, ulSlaveDatum);
                                 break;
                             // 4-Wortwert
                             case 0x5000:
-                                Globals.SetData(12, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 8, ulSlaveDatum);
+                                Globals.SetData(HOSTconst.KENNER_AODI, (byte)Globals.Slave2Analog(ucSlaveNr, 4), 8, ulSlaveDatum);
                                 break;
                             default:
                                 // keine bekannten Daten (DummyModul)
@@ -497,7 +497,7 @@ namespace ASiConnect
                     }
                     else
                     {
-                        result = 3;
+                        result = HOSTconst.SLAVE_DATEN_FEHL_CTTX;
                         return result;
                     }
                     break;
@@ -507,19 +507,19 @@ namespace ASiConnect
                     uiIndex = (uint)(ucSlaveNr & 0x1F);
                     if ((ucSlaveNr & 0x20) != 0)
                     {
-                        uiTemp1 = (GetData(16, (byte)uiIndex) & 0xFu);
+                        uiTemp1 = (GetData(HOSTconst.KENNER_POI, (byte)uiIndex) & 0xFu);
                         uiTemp1 = (uint)(uiTemp1 | ((ulSlaveDatum & 0xF) << 4));
                     }
                     else
                     {
-                        uiTemp1 = (GetData(16, (byte)uiIndex) & 0xF0u);
+                        uiTemp1 = (GetData(HOSTconst.KENNER_POI, (byte)uiIndex) & 0xF0u);
                         uiTemp1 = (uint)(uiTemp1 | (ulSlaveDatum & 0xF));
                     }
-                    SetData(16, (byte)uiIndex, (byte)(uiTemp1 & 0xFF));
+                    SetData(HOSTconst.KENNER_POI, (byte)uiIndex, (byte)(uiTemp1 & 0xFF));
                     break;
                 default:
                     uiIndex = 0;
-                    result = 1;
+                    result = HOSTconst.SLAVE_DATEN_FEHL_KENNUNG;
                     break;
             }
             return result;

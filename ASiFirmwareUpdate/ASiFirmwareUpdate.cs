@@ -154,7 +154,7 @@ public class ASiFirmwareUpdate
         if (!this.ComPort())
         {
             // Return code 1 means no usable -S option. Other codes come from UpdateFirmware.
-            return 1;
+            return ASiConnect.HOSTconst.FIRM_UPDATE_ERROR_COM;
         }
 
         if (!this.DateiName())
