@@ -292,7 +292,6 @@ namespace ASiConnect
                     break;
                 case 11:
                     // Analogwert des Slaves
-                    uiAnalogInfo1 = ((uint)Globals.GetData(HOSTconst.KENNER_CAXD, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
                     // Channel 0 is addressed with a Slave2Analog factor of 8, channels 1 to 4 are
                     // the four bytes from a factor of 4. Channel numbers above 4 return 0 with status 2.
                     switch (ucKanalNr)
@@ -329,7 +328,6 @@ namespace ASiConnect
                     break;
                 case 12:
                     // Analogausgang des Slaves
-                    uiAnalogInfo1 = ((uint)Globals.GetData(HOSTconst.KENNER_CAXD, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
                     switch (ucKanalNr)
                     {
                         case 0:
@@ -352,7 +350,6 @@ namespace ASiConnect
                             uiStatus = HOSTconst.SLAVE_DATEN_FEHL_KANAL;
                             break;
                     }
-                    uiAnalogInfo1 = ((uint)Globals.GetData(HOSTconst.KENNER_CAXD, (byte)Globals.Slave2Analog(ucSlaveAdresse, 2), 2) & 0xFFFF);
                     break;
                 case 13:
                     // AnalogInfo des Slaves
@@ -427,7 +424,7 @@ namespace ASiConnect
                     {
                         // Bits 0x700 encode the input value size: 0x100 is one byte, and 0x200 to
                         // 0x500 are 2, 4, 6 and 8 bytes. Other codes write nothing.
-                        uiTemp1 = (uint)(uiAnalogInfo & 0x700);
+                        uiTemp1 = uiAnalogInfo & 0x700;
                         switch (uiTemp1)
                         {
                             // 1-Bytewert

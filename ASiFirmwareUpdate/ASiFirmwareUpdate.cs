@@ -181,11 +181,11 @@ public class ASiFirmwareUpdate
         Int32 iErgebnis;
         if (this.sDateiName != "")
         {
-            iErgebnis = (this.HOST.UpdateFirmware(this.iSprache, this.sDateiName));
+            iErgebnis = this.HOST.UpdateFirmware(this.iSprache, this.sDateiName);
         }
         else
         {
-            iErgebnis = (this.HOST.UpdateFirmware(this.iSprache));
+            iErgebnis = this.HOST.UpdateFirmware(this.iSprache);
         }
         this.Timer100ms.Dispose();
         return iErgebnis;
