@@ -579,11 +579,11 @@ namespace ASiConnect
         /// Opens the dialog modally with a preset file in mode 1. The return code is read only
         /// after the dialog has closed.
         /// </summary>
-        public int UpdateFirmware(int Sparache, string sDateiname)
+        public int UpdateFirmware(int Sprache, string sDateiname)
         {
             int result;
             //  UpdateFirmWare
-            FirmwareUpdateMenue.SetFirmwareSprache(Sparache);
+            FirmwareUpdateMenue.SetFirmwareSprache(Sprache);
             FirmwareUpdateMenue.SetFirmwareDateiName(sDateiname);
             FirmwareUpdateMenue.SetFirmwareMenueMode(1);
             FirmwareUpdateMenue.ShowDialog();
@@ -594,11 +594,11 @@ namespace ASiConnect
         /// <summary>
         /// Mode 0 starts the dialog without a file, so the user picks one in the dialog.
         /// </summary>
-        public int UpdateFirmware(int Sparache)
+        public int UpdateFirmware(int Sprache)
         {
             int result;
             //  UpdateFirmWareMenuemodus
-            FirmwareUpdateMenue.SetFirmwareSprache(Sparache);
+            FirmwareUpdateMenue.SetFirmwareSprache(Sprache);
             FirmwareUpdateMenue.SetFirmwareDateiName("");
             FirmwareUpdateMenue.SetFirmwareMenueMode(0);
             FirmwareUpdateMenue.ShowDialog();

@@ -6,7 +6,7 @@ public class ASiFirmwareUpdate
     // Falls dieser Parameter nicht vorhanden oder falsch gesetzt ist, wird "false" zurückgeliefert.
 
     private System.String sCommandLine;
-    private System.Timers.Timer Timer100ms;
+    private System.Timers.Timer Timer50ms;
     private ASiConnect.HOSTfunctions HOST;
     private System.String sDateiName;
     private System.Int32 iSprache;
@@ -124,10 +124,10 @@ public class ASiFirmwareUpdate
         }
 
     }
-    // Private Methode Timer100msTick wird alle 50ms aufgerufen und führt dann die zyklische Methode DataExchange des 
+    // Private Methode Timer50msTick wird alle 50ms aufgerufen und führt dann die zyklische Methode DataExchange des 
     // Seriellen Dienstes aus.
 
-    private void Timer100msTick(System.Object source, System.Timers.ElapsedEventArgs e)
+    private void Timer50msTick(System.Object source, System.Timers.ElapsedEventArgs e)
     {
         this.HOST.DataExchange(0u);
     }
@@ -167,15 +167,15 @@ public class ASiFirmwareUpdate
             this.iSprache = 0;	// Initialisierung mit Deutsch.
         }
 
-        // The interval is 50 ms despite the name. The timer runs on thread-pool threads during the
+        // The timer runs every 50 ms on thread-pool threads during the
         // blocking UpdateFirmware call, so DataExchange can run concurrently with it. The timer is
         // disposed once the dialog has closed.
-        this.Timer100ms = new System.Timers.Timer(50);
+        this.Timer50ms = new System.Timers.Timer(50);
         // The timer is enabled before the handler is attached, so any tick before that point calls
         // nothing.
-        this.Timer100ms.Enabled = true;
-        this.Timer100ms.AutoReset = true;
-        this.Timer100ms.Elapsed += new System.Timers.ElapsedEventHandler(this.Timer100msTick);
+        this.Timer50ms.Enabled = true;
+        this.Timer50ms.AutoReset = true;
+        this.Timer50ms.Elapsed += new System.Timers.ElapsedEventHandler(this.Timer50msTick);
 
         // An empty name selects the overload without a file.
         Int32 iErgebnis;
@@ -187,7 +187,7 @@ public class ASiFirmwareUpdate
         {
             iErgebnis = this.HOST.UpdateFirmware(this.iSprache);
         }
-        this.Timer100ms.Dispose();
+        this.Timer50ms.Dispose();
         return iErgebnis;
     }
 }
